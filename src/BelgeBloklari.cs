@@ -1,5 +1,20 @@
 namespace ALMERO.Belge;
 
+/// <summary>
+/// Base of every content block; BelgeCizici switches on the concrete record.
+/// </summary>
+abstract record Blok;
+
+sealed record BolumBlogu(string Baslik) : Blok;
+
+sealed record ParagrafBlogu(string Metin, Hiza Hiza, bool Kucuk, float? Boyut) : Blok;
+
+sealed record KutuBlogu(string? Baslik, BelgeIcerigi Icerik) : Blok;
+
+sealed record KutularBlogu(IReadOnlyList<KutuBlogu> Kutular) : Blok;
+
+sealed record SutunlarBlogu(IReadOnlyList<BelgeIcerigi> Sutunlar) : Blok;
+
 sealed record TanimTablosuBlogu(IReadOnlyList<(string, string)> Ciftler, int Sutun) : Blok;
 
 /// <summary>

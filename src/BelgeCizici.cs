@@ -12,7 +12,7 @@ namespace ALMERO.Belge;
 /// çalışma zamanındadır.</summary>
 internal static partial class BelgeCizici
 {
-    private static readonly string[] YaziTipleri = { "Segoe UI", "Arial", "Lato" };
+    internal static readonly string[] YaziTipleri = { "Segoe UI", "Arial", "Lato" };
     private static readonly Color Metin = Color.FromHex("#111827");
     private static readonly Color Koyu = Color.FromHex("#1F2937");
     private static readonly Color Soluk = Color.FromHex("#6B7788");
@@ -820,6 +820,31 @@ internal static partial class BelgeCizici
     /// </summary>
     internal static (int en, int boy)? GecerliBoyut(int en, int boy) =>
         en > 0 && boy > 0 ? (en, boy) : null;
+
+    /// <summary>
+    /// Pixel size from a PNG header or a JPEG frame header; null for anything else or a cut-off file.
+    /// </summary>
+    internal static (int en, int boy)? GorselBoyutu(byte[] d)
+    {
+        if (d is null) return null;
+        // PNG: the 8-byte signature, then the IHDR chunk with width and height at offsets 16 and 20.
+        if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
+            return GecerliBoyut(Int32Oku(d, 16), Int32Oku(d, 20));
+        if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) return null;
+        // JPEG: segments are walked to the first frame header (SOF0–SOF15 but DHT, JPG and DAC),
+        // which holds height then width.
+        int i = 2;
+        while (i + 3 < d.Length && d[i] == 0xFF)
+        {
+            int isaret = d[i + 1];
+            if (isaret == 0xFF) { i++; continue; }
+            if (isaret == 0x01 || isaret is >= 0xD0 and <= 0xD9) { i += 2; continue; }
+            if (isaret is >= 0xC0 and <= 0xCF && isaret is not (0xC4 or 0xC8 or 0xCC))
+                return i + 8 < d.Length ? GecerliBoyut((d[i + 7] << 8) | d[i + 8], (d[i + 5] << 8) | d[i + 6]) : null;
+            i += 2 + ((d[i + 2] << 8) | d[i + 3]);
+        }
+        return null;
+    }
 
     /// <summary>Logoyu bir kez çözer; çok sayfalı belgelerde her sayfada yeniden çözülmez.</summary>
     private static (Image resim, float genislik, float yukseklik)? LogoHazirla(FirmaBilgisi? firma)
