@@ -1,6 +1,5 @@
 using ALMERO.Belge;
 using UglyToad.PdfPig;
-using UglyToad.PdfPig.Content;
 
 namespace ALMERO.Belge.Tests;
 
@@ -15,9 +14,6 @@ static class Yardim
         };
 
     public static PdfDocument Pdf(BelgeYazici b) => PdfDocument.Open(b.PdfBaytlari());
-
-    /// <summary>The page's words joined by single spaces, so phrases can be searched for.</summary>
-    public static string Metin(Page sayfa) => string.Join(" ", sayfa.GetWords().Select(w => w.Text));
 
     public static IReadOnlyList<IReadOnlyList<string>> Satirlar(int adet) =>
         Enumerable.Range(1, adet).Select(i => (IReadOnlyList<string>)[$"Kalem {i}", $"{i * 5},00"]).ToList();

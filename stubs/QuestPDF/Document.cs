@@ -79,6 +79,12 @@ public sealed class Document : IDocument, IDocumentContainer
                 var foot = p.Foot.Measure(inner, room - head.Height);
                 page.FreshHeight = room - head.Height - foot.Height;
                 var body = p.Body.Measure(inner, page.FreshHeight);
+                // Content that moves on whole would move forever: on an empty page it splits instead.
+                if (body.Fit == Fit.Wrap)
+                {
+                    page.Forced = true;
+                    body = p.Body.Measure(inner, page.FreshHeight);
+                }
                 if (head.Fit != Fit.Full || foot.Fit != Fit.Full || body.Fit == Fit.Wrap)
                     throw new InvalidOperationException($"The content of page {number} does not fit on an empty page.");
                 if (p.Continuous)

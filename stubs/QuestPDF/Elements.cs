@@ -24,6 +24,8 @@ internal sealed class Page
     internal int Number;
     internal int Total;
     internal float FreshHeight;
+    /// <summary>Set when the content did not fit on this empty page: then nothing may move on to the next one.</summary>
+    internal bool Forced;
     internal TextStyle Style = new();
 }
 
@@ -365,7 +367,7 @@ internal sealed class EnsureSpace : Container
     internal override Space Measure(float width, float height)
     {
         var r = Child.Measure(width, height);
-        return r.Fit == Fit.Partial && height < MinHeight ? Space.Wrap : r;
+        return r.Fit == Fit.Partial && height < MinHeight && !Page.Current!.Forced ? Space.Wrap : r;
     }
 }
 
@@ -376,7 +378,7 @@ internal sealed class PreventPageBreak : Container
     {
         var r = Child.Measure(width, height);
         float fresh = Page.Current!.FreshHeight;
-        if (r.Fit != Fit.Full && height < fresh - Page.Epsilon && Child.Measure(width, fresh).Fit == Fit.Full)
+        if (r.Fit != Fit.Full && !Page.Current.Forced && height < fresh - Page.Epsilon && Child.Measure(width, fresh).Fit == Fit.Full)
             return Space.Wrap;
         return r;
     }

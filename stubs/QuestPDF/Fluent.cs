@@ -118,48 +118,20 @@ public static class ContainerExtensions
     public static IContainer PaddingVertical(this IContainer c, float value, Unit unit = Unit.Point) => Pad(c, 0, value.Pt(unit), 0, value.Pt(unit));
     public static IContainer PaddingHorizontal(this IContainer c, float value, Unit unit = Unit.Point) => Pad(c, value.Pt(unit), 0, value.Pt(unit), 0);
 
-    public static IContainer Border(this IContainer c, float width, Color color)
+    private static IContainer Style(IContainer c, Action<Box> set)
     {
         var box = Box(c);
-        box.Left = box.Top = box.Right = box.Bottom = width;
-        box.Stroke = color;
+        set(box);
         return box;
     }
 
-    public static IContainer BorderTop(this IContainer c, float width, Unit unit = Unit.Point)
-    {
-        var box = Box(c);
-        box.Top = width.Pt(unit);
-        return box;
-    }
-
-    public static IContainer BorderBottom(this IContainer c, float width, Unit unit = Unit.Point)
-    {
-        var box = Box(c);
-        box.Bottom = width.Pt(unit);
-        return box;
-    }
-
-    public static IContainer BorderColor(this IContainer c, Color color)
-    {
-        var box = Box(c);
-        box.Stroke = color;
-        return box;
-    }
-
-    public static IContainer Background(this IContainer c, Color color)
-    {
-        var box = Box(c);
-        box.Fill = color;
-        return box;
-    }
-
-    public static IContainer CornerRadius(this IContainer c, float radius, Unit unit = Unit.Point)
-    {
-        var box = Box(c);
-        box.Radius = radius.Pt(unit);
-        return box;
-    }
+    public static IContainer Border(this IContainer c, float width, Color color) =>
+        Style(c, b => (b.Left, b.Top, b.Right, b.Bottom, b.Stroke) = (width, width, width, width, color));
+    public static IContainer BorderTop(this IContainer c, float width, Unit unit = Unit.Point) => Style(c, b => b.Top = width.Pt(unit));
+    public static IContainer BorderBottom(this IContainer c, float width, Unit unit = Unit.Point) => Style(c, b => b.Bottom = width.Pt(unit));
+    public static IContainer BorderColor(this IContainer c, Color color) => Style(c, b => b.Stroke = color);
+    public static IContainer Background(this IContainer c, Color color) => Style(c, b => b.Fill = color);
+    public static IContainer CornerRadius(this IContainer c, float radius, Unit unit = Unit.Point) => Style(c, b => b.Radius = radius.Pt(unit));
 
     public static IContainer AlignLeft(this IContainer c) => c.Set(new Alignment { Horizontal = 0 });
     public static IContainer AlignCenter(this IContainer c) => c.Set(new Alignment { Horizontal = 0.5f });
