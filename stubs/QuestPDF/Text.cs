@@ -127,15 +127,16 @@ internal sealed class TextBlock : Element
                 height, (height - (m.Descent - m.Ascent)) / 2 - m.Ascent);
         }
 
+        float Measure(string text, TextStyle s) => Width(text, Resolve(s).Font, Resolve(s).Spacing);
+
         var lines = new List<TextLine>();
         var line = new TextLine();
         var spaces = new List<(string, TextStyle)>();
         void Put(TextLine l, string text, TextStyle s, bool space)
         {
             var f = Resolve(s);
-            float w = Width(text, f.Font, f.Spacing);
             l.Runs.Add((text, f.Font, f.Color, f.Spacing, l.Width, space));
-            l.Width += w;
+            l.Width += Measure(text, s);
             l.Height = Math.Max(l.Height, f.Height);
             l.Baseline = Math.Max(l.Baseline, f.Baseline);
         }
@@ -154,19 +155,18 @@ internal sealed class TextBlock : Element
         void Word(List<(string Text, TextStyle Style)> parts)
         {
             if (parts.Count == 0) return;
-            float w = parts.Sum(p => Width(p.Text, Resolve(p.Style).Font, Resolve(p.Style).Spacing));
-            float gap = spaces.Sum(p => Width(p.Item1, Resolve(p.Item2).Font, Resolve(p.Item2).Spacing));
+            float w = parts.Sum(p => Measure(p.Text, p.Style));
+            float gap = spaces.Sum(p => Measure(p.Item1, p.Item2));
             if (line.Runs.Count > 0 && line.Width + gap + w > width + Page.Epsilon)
                 End(false, parts[0].Style);
             foreach (var (text, s) in spaces) Put(line, text, s, true);
             spaces.Clear();
             foreach (var (text, s) in parts)
             {
-                var f = Resolve(s);
                 int start = 0;
                 // A word longer than the whole line is broken between letters.
-                for (int i = 2; line.Width + Width(text[start..], f.Font, f.Spacing) > width + Page.Epsilon && i <= text.Length; i++)
-                    if (line.Width + Width(text[start..i], f.Font, f.Spacing) > width + Page.Epsilon)
+                for (int i = 2; line.Width + Measure(text[start..], s) > width + Page.Epsilon && i <= text.Length; i++)
+                    if (line.Width + Measure(text[start..i], s) > width + Page.Epsilon)
                     {
                         Put(line, text[start..(i - 1)], s, false);
                         End(false, s);
