@@ -79,7 +79,7 @@ public sealed class BelgeYazici : BelgeIcerigi
     public const float Fis80IcerikGenisligi = 204.09f;
 
     /// <summary>
-    /// 58 mm receipt: 58 − 8 mm.
+    /// 58 mm receipt: 58 − 6 mm (3 mm side margins, as FisBelgesi lays it out).
     /// </summary>
     public const float Fis58IcerikGenisligi = 147.4f;
 
