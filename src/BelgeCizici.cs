@@ -387,7 +387,7 @@ internal static partial class BelgeCizici
             case ParagrafBlogu p:
                 // An explicit size sets the spacing below to 45 % of the size, but never under 6
                 // pt. A 20 pt paragraph, for example, gets 9 pt.
-                c.Item().PaddingBottom(p.Boyut is { } bp ? System.Math.Max(6f, bp * 0.45f)
+                c.Item().PaddingBottom(p.Boyut is { } bp ? Math.Max(6f, bp * 0.45f)
                     : (p.Kucuk ? 4f : 6f), Unit.Point).Text(t =>
                         Yaz(t, p.Metin, p.Hiza, p.Boyut ?? (p.Kucuk ? 8.5f : 9.5f)));
                 break;
@@ -581,7 +581,7 @@ internal static partial class BelgeCizici
         System.Collections.Generic.IReadOnlyList<float> genislikler;
         if (t.Otomatik)
         {
-            var otomatik = TabloOlcusu.Hesapla(t.Basliklar, t.Satirlar, t.ToplamSatiri, genislik).Item1;
+            var otomatik = TabloOlcusu.Hesapla(t.Basliklar, t.Satirlar, t.ToplamSatiri, genislik).Genislikler;
             // Automatic widths are used only when there is one per header; otherwise the stored
             // widths go through TabloOlcusu.Koru.
             genislikler = otomatik.Length == t.Basliklar.Count
@@ -789,7 +789,7 @@ internal static partial class BelgeCizici
     {
         string d = (hex ?? string.Empty).Trim();
         // Input that is not #RGB or #RRGGBB falls back to the default brand colour.
-        if (!RenkDeseni().IsMatch(d)) d = "#0F2C4C";
+        if (!RenkDeseni().IsMatch(d)) d = BelgeYazici.VarsayilanAnaRenk;
         // Three-digit form is expanded by doubling each digit, so "#1a3" becomes "#11aa33".
         if (d.Length == 4) d = "#" + string.Concat(d.Skip(1).Select(c => $"{c}{c}"));
         int r = Convert.ToInt32(d[1..3], 16);
