@@ -46,7 +46,7 @@ internal static partial class BelgeCizici
         if (b.Fis)
             return FisBelgesi(b, ana, olusturma, logo);
 
-        return Ust(Document.Create(d =>
+        return UstVeri(Document.Create(d =>
         {
             d.Page(s =>
             {
@@ -83,7 +83,7 @@ internal static partial class BelgeCizici
     {
         // Any receipt size other than 58 mm is laid out as 80 mm.
         bool dar = b.SayfaBoyutu == SayfaBoyutu.Fis58mm;
-        return Ust(Document.Create(d =>
+        return UstVeri(Document.Create(d =>
         {
             d.Page(s =>
             {
@@ -174,7 +174,7 @@ internal static partial class BelgeCizici
          });
     }
 
-    private static IDocument Ust(Document belge, BelgeYazici b, DateTime olusturma)
+    private static IDocument UstVeri(Document belge, BelgeYazici b, DateTime olusturma)
     {
         // Blank parts are dropped so that a title with no document number gives no trailing space.
         string baslik = string.Join(" ", new[] { b.BelgeBasligi, b.BelgeNo }
@@ -478,8 +478,8 @@ internal static partial class BelgeCizici
             case SvgBlogu s:
                 // With a height set, the SVG fits into that box; without one, it scales to the
                 // available width.
-                if (s.Yukseklik is { } yukari)
-                    c.Item().PaddingBottom(9, Unit.Point).Height(yukari, Unit.Point).Svg(s.Svg).FitArea();
+                if (s.Yukseklik is { } yukseklik)
+                    c.Item().PaddingBottom(9, Unit.Point).Height(yukseklik, Unit.Point).Svg(s.Svg).FitArea();
                 else
                     c.Item().PaddingBottom(9, Unit.Point).Svg(s.Svg).FitWidth();
                 break;
@@ -673,19 +673,19 @@ internal static partial class BelgeCizici
                     // larger bold text and more padding.
                     bool son = i == t.Ciftler.Count - 1;
                     var (ad, deger) = t.Ciftler[i];
-                    var ad0 = tb.Cell().BorderBottom(son ? 1.4f : 0.6f, Unit.Point).BorderColor(son ? Koyu : InceCizgi)
+                    var adHucresi = tb.Cell().BorderBottom(son ? 1.4f : 0.6f, Unit.Point).BorderColor(son ? Koyu : InceCizgi)
                         .PaddingVertical(son ? 5f : 3.6f, Unit.Point).PaddingHorizontal(6);
-                    var de = tb.Cell().BorderBottom(son ? 1.4f : 0.6f, Unit.Point).BorderColor(son ? Koyu : InceCizgi)
+                    var degerHucresi = tb.Cell().BorderBottom(son ? 1.4f : 0.6f, Unit.Point).BorderColor(son ? Koyu : InceCizgi)
                         .PaddingVertical(son ? 5f : 3.6f, Unit.Point).PaddingHorizontal(6).AlignRight();
                     if (son)
                     {
-                        ad0.Text(ad).Bold().FontSize(10).FontColor(Koyu);
-                        de.Text(deger).Bold().FontSize(11).FontColor(Metin);
+                        adHucresi.Text(ad).Bold().FontSize(10).FontColor(Koyu);
+                        degerHucresi.Text(deger).Bold().FontSize(11).FontColor(Metin);
                     }
                     else
                     {
-                        ad0.Text(ad).FontSize(9).FontColor(Etiket);
-                        de.Text(deger).FontSize(9.5f).SemiBold().FontColor(Metin);
+                        adHucresi.Text(ad).FontSize(9).FontColor(Etiket);
+                        degerHucresi.Text(deger).FontSize(9.5f).SemiBold().FontColor(Metin);
                     }
                 }
             });
