@@ -43,8 +43,7 @@ public static class Karekod
     {
         // The last entry is the largest version's data codewords. For L that is 108, so at most
         // 106 bytes fit.
-        var sur = VeriKod[(int)duzey];
-        return sur[^1] - 2; // 4 bit kip ve 8 bit uzunluk için 2 sözcük pay
+        return VeriKod[(int)duzey][^1] - 2; // 4 bit kip ve 8 bit uzunluk için 2 sözcük pay
     }
 
     /// <summary>Metni QR matrise dönüştürür; <c>true</c> = koyu modül.</summary>
@@ -52,10 +51,10 @@ public static class Karekod
     {
         // A null text is encoded like an empty text, which gives a version 1 code.
         var veri = Encoding.UTF8.GetBytes(metin ?? string.Empty);
-        var vervis = VeriKod[(int)duzey];
+        var kapasiteler = VeriKod[(int)duzey];
         int sur = 1;
-        while (sur < vervis.Length && veri.Length + 2 > vervis[sur]) sur++;
-        if (sur >= vervis.Length)
+        while (sur < kapasiteler.Length && veri.Length + 2 > kapasiteler[sur]) sur++;
+        if (sur >= kapasiteler.Length)
             throw new ArgumentException($"Karekod metni çok uzun (en çok {EnCokBayt(duzey)} bayt).", nameof(metin));
 
         var sozcukler = KodSozcukleri(veri, sur, duzey);
@@ -93,9 +92,9 @@ public static class Karekod
         int boyut = m.GetLength(0);
         // Adds a 4-module quiet zone on each side. A 21-module code at 4 px per module gives 116
         // px.
-        int edge = (boyut + 8) * Math.Max(1, modulPiksel); // 4 modül sessiz bölge
+        int kenar = (boyut + 8) * Math.Max(1, modulPiksel); // 4 modül sessiz bölge
         var sb = new StringBuilder();
-        sb.Append(CultureInfo.InvariantCulture, $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{edge}\" height=\"{edge}\" viewBox=\"0 0 {boyut + 8} {boyut + 8}\" shape-rendering=\"crispEdges\">");
+        sb.Append(CultureInfo.InvariantCulture, $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{kenar}\" height=\"{kenar}\" viewBox=\"0 0 {boyut + 8} {boyut + 8}\" shape-rendering=\"crispEdges\">");
         sb.Append(CultureInfo.InvariantCulture, $"<rect x=\"0\" y=\"0\" width=\"{boyut + 8}\" height=\"{boyut + 8}\" fill=\"#ffffff\"/><path fill=\"{koyuRenk}\" d=\"");
         for (int y = 0; y < boyut; y++)
             for (int x = 0; x < boyut; x++)
@@ -228,12 +227,12 @@ public static class Karekod
     /// <summary>15 bitlik biçim bilgisi (düzey + maske); BCH ile korunur. Test: ISO örneği 0x77C4.</summary>
     internal static int BicimBitleri(KarekodDuzeyi duzey, int maske)
     {
-        int veri = (DuzeyBitleri[(int)duzey] << 3) | maske, dallan = veri;
+        int veri = (DuzeyBitleri[(int)duzey] << 3) | maske, kalan = veri;
         // Computes the BCH(15,5) remainder with generator 0b10100110111, giving 10 check bits.
-        for (int i = 0; i < 10; i++) dallan = (dallan << 1) ^ ((dallan >> 9) * 0b10100110111);
+        for (int i = 0; i < 10; i++) kalan = (kalan << 1) ^ ((kalan >> 9) * 0b10100110111);
         // Appends the 10 check bits after the 5 data bits, then XORs the result with 0x5412 so the
         // format is never all zero.
-        return ((veri << 10) | (dallan & 0x3FF)) ^ 0x5412;
+        return ((veri << 10) | (kalan & 0x3FF)) ^ 0x5412;
     }
 
     private static void BicimYaz(bool[,] m, bool[,] islev, int boyut, KarekodDuzeyi duzey, int maske)
