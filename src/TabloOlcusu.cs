@@ -38,10 +38,10 @@ static class TabloOlcusu
         for (var i = 0; i < sutunSayisi; i++)
         {
             Olcu olcu = new();
-            if (i < basliklar.Count) Ele(basliklar[i], 8.5f, true, ref olcu);
+            if (i < basliklar.Count) Olc(basliklar[i], 8.5f, true, ref olcu);
             foreach (var satir in satirlar)
-                if (i < satir.Count) Ele(satir[i], 9, false, ref olcu);
-            if (toplam is not null && i < toplam.Count) Ele(toplam[i], 9, true, ref olcu);
+                if (i < satir.Count) Olc(satir[i], 9, false, ref olcu);
+            if (toplam is not null && i < toplam.Count) Olc(toplam[i], 9, true, ref olcu);
             // En az sözcük + hücre boşluğu; hiç sarmadan sığdırılmak istenen genişlik ise, çok sütunda sayfa genişliğini
             // aşmasın diye genişliğin %45'ini geçmez (sığıyorsa dağıtmada büyür).
             enAz[i] = Math.Max(olcu.Sozcuk, 6) + HucreBoslugu;
@@ -105,7 +105,7 @@ static class TabloOlcusu
 
     /// <summary>Bir hücrenin metnini satır satır ölçer: her satırın kalın / normal parçalarının
     /// toplam genişliği + en uzun sözcüğü.</summary>
-    static void Ele(string? metin, float boyut, bool hepsiKalin, ref Olcu a)
+    static void Olc(string? metin, float boyut, bool hepsiKalin, ref Olcu olcu)
     {
         if (string.IsNullOrEmpty(metin))
             return;
@@ -121,9 +121,9 @@ static class TabloOlcusu
                 genislik += MetinOlcer.Genislik(parca, boyut, k);
                 // En uzun sözcük = tireli / noktalı adlar tek öbek sayılsın diye ayraçta değil, yalnız boşlukta bölünür.
                 foreach (var soz in parca.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-                    a.Sozcuk = Math.Max(a.Sozcuk, MetinOlcer.Genislik(soz, boyut, k));
+                    olcu.Sozcuk = Math.Max(olcu.Sozcuk, MetinOlcer.Genislik(soz, boyut, k));
             }
-            a.Satir = Math.Max(a.Satir, genislik);
+            olcu.Satir = Math.Max(olcu.Satir, genislik);
         }
     }
 }
