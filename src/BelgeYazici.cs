@@ -39,7 +39,7 @@ public sealed class BelgeYazici : BelgeIcerigi
     public string? AltBaslik { get; set; }
     public string? BelgeNo { get; set; }
     public DateTime? Tarih { get; set; }
-    /// <summary>İmza satırındaki (varsa) özel tarih alanı; belirtilmezse belgenin tarihi yazılır.</summary>
+    /// <summary>Başlıktaki tarih yerine yazılan (varsa) özel metin; belirtilmezse belgenin tarihi yazılır.</summary>
     public string? TarihMetni { get; set; }
     public string? AltNot { get; set; }
     public string? Filigran { get; set; }
@@ -51,14 +51,7 @@ public sealed class BelgeYazici : BelgeIcerigi
     /// <summary>
     /// True only for the two receipt-roll sizes; every other value prints as A4.
     /// </summary>
-    public bool Fis
-    {
-        get
-        {
-            var v = SayfaBoyutu;
-            return v is SayfaBoyutu.Fis80mm or SayfaBoyutu.Fis58mm;
-        }
-    }
+    public bool Fis => SayfaBoyutu is SayfaBoyutu.Fis80mm or SayfaBoyutu.Fis58mm;
 
     /// <summary>Sayfanın kenar boşlukları düşülmüş içerik genişliği — tablo genişliklerinin dayanağı bu.</summary>
     public float IcerikGenisligi => SayfaBoyutu switch
