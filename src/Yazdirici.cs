@@ -122,9 +122,7 @@ public static class Yazdirici
             ilk = false;
             var page = new FixedPage { Width = sayfaG, Height = sayfaY, Background = System.Windows.Media.Brushes.White };
             page.Children.Add(new System.Windows.Controls.Image { Source = bmp, Width = sayfaG, Height = sayfaY, Stretch = Stretch.Fill });
-            var content = new PageContent();
-            content.Child = page;
-            doc.Pages.Add(content);
+            doc.Pages.Add(new PageContent { Child = page });
         }
         string isim = string.IsNullOrWhiteSpace(isAdi) ? string.Join(" ", new[] { belge.BelgeBasligi, belge.BelgeNo }.Where(x => !string.IsNullOrWhiteSpace(x))) : isAdi;
         // The job name falls back to "Belge" when no name, title or number is given.
