@@ -7,10 +7,6 @@ namespace ALMERO.Belge;
 /// her çağıran kendi nesnesini oluşturup <see cref="BelgeYazici.Firma"/>'ye atar.</summary>
 public sealed class FirmaBilgisi
 {
-    public FirmaBilgisi()
-    {
-    }
-
     public string Ad { get; set; } = string.Empty;
     public string? Slogan { get; set; }
 
