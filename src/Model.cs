@@ -30,7 +30,7 @@ public sealed class FirmaBilgisi
     /// Empty fields are dropped so no separator is left dangling; with none set, the result is an
     /// empty string, never null.
     /// </summary>
-    public string? IletisimSatiri => string.Join("  ·  ", new[]
+    public string IletisimSatiri => string.Join("  ·  ", new[]
     {
         string.IsNullOrWhiteSpace(Telefon) ? null : "Tel: " + Telefon!.Trim(),
         string.IsNullOrWhiteSpace(Eposta) ? null : Eposta!.Trim(),
@@ -40,7 +40,7 @@ public sealed class FirmaBilgisi
     /// <summary>
     /// Like IletisimSatiri: only filled fields are joined, trimmed and labelled.
     /// </summary>
-    public string? VergiSatiri => string.Join("  ·  ", new[]
+    public string VergiSatiri => string.Join("  ·  ", new[]
     {
         string.IsNullOrWhiteSpace(VergiDairesi) ? null : "V.D.: " + VergiDairesi!.Trim(),
         string.IsNullOrWhiteSpace(VergiNo) ? null : "V.No: " + VergiNo!.Trim()
