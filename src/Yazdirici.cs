@@ -46,7 +46,7 @@ public static class Yazdirici
             }
             // A folder path is opened as is. For a missing file, its parent folder is opened if
             // that folder exists.
-            string klasor = Directory.Exists(dosyaYolu) ? dosyaYolu : Path.GetDirectoryName(dosyaYolu);
+            string? klasor = Directory.Exists(dosyaYolu) ? dosyaYolu : Path.GetDirectoryName(dosyaYolu);
             if (string.IsNullOrEmpty(klasor) || !Directory.Exists(klasor)) return false;
             Process.Start(new ProcessStartInfo(klasor) { UseShellExecute = true });
             return true;
@@ -71,7 +71,7 @@ public static class Yazdirici
     }
 
     /// <summary>Belgeyi sayfa görsellerine çevirip baskıya gönderir. A4'te yatay belge yatay yazdırılır; fişte yatay zorlanmaz ve sayfa genişliği (58/80 mm) korunur. <paramref name="yaziciSec"/> false ise yazıcı seçimi açılmaz, varsayılan yazıcıya yazdırılır.</summary>
-    public static bool Yazdir(BelgeYazici belge, string isAdi = null, bool yaziciSec = true, int dpi = 200)
+    public static bool Yazdir(BelgeYazici belge, string? isAdi = null, bool yaziciSec = true, int dpi = 200)
     {
         ArgumentNullException.ThrowIfNull(belge);
         // PrintDialog and the WPF visuals below require an STA thread.
@@ -131,7 +131,7 @@ public static class Yazdirici
     }
 
     /// <summary>Belgeyi PDF'e kaydedip varsayılan programla açar; dosya adı verilmezse <c>{Başlık}_{Belge no}.pdf</c> kullanılır.</summary>
-    public static string KaydetVeAc(BelgeYazici belge, string klasor, string dosyaAdi = null)
+    public static string KaydetVeAc(BelgeYazici belge, string klasor, string? dosyaAdi = null)
     {
         ArgumentNullException.ThrowIfNull(belge);
         // A given file name is sanitised and always forced to the .pdf extension.
